@@ -14,7 +14,6 @@ SteamChannel channel = new SteamChannel();
 IEnumerator init = channel.InitAsync();
 while (init.MoveNext())
     SteamAPI.RunCallbacks();
-SteamAPI.RunCallbacks();
 
 SteamWorkshopChannel workshop = new SteamWorkshopChannel();
 workshop.Init();

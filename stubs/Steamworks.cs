@@ -426,7 +426,7 @@ namespace Steamworks
         public static bool GetImageRGBA(int iImage, byte[] pubDest, int nDestBufferSize)
         {
             SteamWorld.Image image = SteamWorld.Current.Images.ElementAtOrDefault(iImage - 1);
-            if (image == null || nDestBufferSize < image.Rgba.Length || pubDest.Length < image.Rgba.Length)
+            if (image == null || nDestBufferSize < image.Rgba.Length)
                 return false;
             image.Rgba.CopyTo(pubDest, 0);
             return true;
