@@ -495,7 +495,7 @@ namespace Steamworks
         }
         public static bool SetItemTitle(UGCUpdateHandle_t handle, string pchTitle) => Change(handle, (item, language) => item.Titles[language] = pchTitle);
         public static bool SetItemDescription(UGCUpdateHandle_t handle, string pchDescription) => Change(handle, (item, language) => item.Descriptions[language] = pchDescription);
-        public static bool SetItemTags(UGCUpdateHandle_t updateHandle, IList<string> pTags) => Change(updateHandle, (item, _) => item.Tags = pTags.ToArray());
+        public static bool SetItemTags(UGCUpdateHandle_t handle, IList<string> pTags) => Change(handle, (item, _) => item.Tags = pTags.ToArray());
         public static bool SetItemVisibility(UGCUpdateHandle_t handle, ERemoteStoragePublishedFileVisibility eVisibility) => Change(handle, (item, _) => item.Visibility = eVisibility);
         public static bool SetItemPreview(UGCUpdateHandle_t handle, string pszPreviewFile) => File.Exists(pszPreviewFile) && Change(handle, (item, _) => item.Preview = pszPreviewFile);
         public static bool SetItemContent(UGCUpdateHandle_t handle, string pszContentFolder) => Directory.Exists(pszContentFolder) && Change(handle, (item, _) => item.Content = pszContentFolder);
@@ -536,8 +536,8 @@ namespace Steamworks
 
         public static bool GetItemInstallInfo(PublishedFileId_t nPublishedFileID, out ulong punSizeOnDisk, out string pchFolder, uint cchFolderSize, out uint punTimeStamp)
         {
-            pchFolder = (GetItemState(nPublishedFileID) & (uint)EItemState.k_EItemStateInstalled) != 0
-                ? SteamWorld.Current.Items[nPublishedFileID.m_PublishedFileId].Folder
+            pchFolder = SteamWorld.Current.Items.TryGetValue(nPublishedFileID.m_PublishedFileId, out SteamWorld.WorkshopItem item) && item.Subscribed
+                ? item.Folder
                 : null;
             punSizeOnDisk = 0;
             punTimeStamp = 0;
