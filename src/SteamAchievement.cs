@@ -76,13 +76,13 @@ namespace ProjectSchoolNs.ChannelNs.SteamNs
             get => SteamUserStats.GetAchievement(achievementName, out bool value) && value;
             set
             {
-                bool flag = value
+                bool changed = value
                     ? SteamUserStats.SetAchievement(achievementName)
                     : SteamUserStats.ClearAchievement(achievementName);
 
                 // Stats are stored only after a successful set or clear, so each change is
                 // uploaded at once.
-                if (flag)
+                if (changed)
                     SteamUserStats.StoreStats();
             }
         }
