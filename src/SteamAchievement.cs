@@ -4,8 +4,6 @@ using FrameworkNs.ChannelNs.AchievementNs;
 
 using Steamworks;
 
-using Object = UnityEngine.Object;
-
 namespace ProjectSchoolNs.ChannelNs.SteamNs
 {
     /// <summary>

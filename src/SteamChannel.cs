@@ -12,8 +12,6 @@ using Steamworks;
 
 using UnityEngine;
 
-using Object = UnityEngine.Object;
-
 namespace ProjectSchoolNs.ChannelNs.SteamNs
 {
     public sealed class SteamChannel : Channel
