@@ -412,9 +412,11 @@ namespace Steamworks
 
     public static class SteamUtils
     {
+        private static SteamWorld.Image GetImage(int handle) => SteamWorld.Current.Images.ElementAtOrDefault(handle - 1);
+
         public static bool GetImageSize(int iImage, out uint pnWidth, out uint pnHeight)
         {
-            SteamWorld.Image image = SteamWorld.Current.Images.ElementAtOrDefault(iImage - 1);
+            SteamWorld.Image image = GetImage(iImage);
             pnWidth = (uint)(image?.Width ?? 0);
             pnHeight = (uint)(image?.Height ?? 0);
             return image != null;
@@ -425,7 +427,7 @@ namespace Steamworks
         /// </summary>
         public static bool GetImageRGBA(int iImage, byte[] pubDest, int nDestBufferSize)
         {
-            SteamWorld.Image image = SteamWorld.Current.Images.ElementAtOrDefault(iImage - 1);
+            SteamWorld.Image image = GetImage(iImage);
             if (image == null || nDestBufferSize < image.Rgba.Length)
                 return false;
             image.Rgba.CopyTo(pubDest, 0);
@@ -517,6 +519,11 @@ namespace Steamworks
 
         private static IEnumerable<KeyValuePair<ulong, SteamWorld.WorkshopItem>> Subscribed => SteamWorld.Current.Items.Where(t => t.Value.Subscribed);
 
+        private static SteamWorld.WorkshopItem GetSubscribedItem(PublishedFileId_t id)
+        {
+            return SteamWorld.Current.Items.TryGetValue(id.m_PublishedFileId, out SteamWorld.WorkshopItem item) && item.Subscribed ? item : null;
+        }
+
         public static uint GetNumSubscribedItems() => (uint)Subscribed.Count();
 
         public static uint GetSubscribedItems(PublishedFileId_t[] pvecPublishedFileID, uint cMaxEntries)
@@ -529,16 +536,15 @@ namespace Steamworks
 
         public static uint GetItemState(PublishedFileId_t nPublishedFileID)
         {
-            if (!SteamWorld.Current.Items.TryGetValue(nPublishedFileID.m_PublishedFileId, out SteamWorld.WorkshopItem item) || !item.Subscribed)
+            SteamWorld.WorkshopItem item = GetSubscribedItem(nPublishedFileID);
+            if (item == null)
                 return (uint)EItemState.k_EItemStateNone;
             return (uint)(EItemState.k_EItemStateSubscribed | (item.Folder != null ? EItemState.k_EItemStateInstalled : EItemState.k_EItemStateDownloading));
         }
 
         public static bool GetItemInstallInfo(PublishedFileId_t nPublishedFileID, out ulong punSizeOnDisk, out string pchFolder, uint cchFolderSize, out uint punTimeStamp)
         {
-            pchFolder = SteamWorld.Current.Items.TryGetValue(nPublishedFileID.m_PublishedFileId, out SteamWorld.WorkshopItem item) && item.Subscribed
-                ? item.Folder
-                : null;
+            pchFolder = GetSubscribedItem(nPublishedFileID)?.Folder;
             punSizeOnDisk = 0;
             punTimeStamp = 0;
             return pchFolder != null;
